@@ -157,6 +157,7 @@ namespace GarbeLix.DotnetLib
                 res.Command = req.Command;
 
                 _ReceivedData = string.Empty;
+                receiveDone.Reset();
 
                 if (SerialConfig.SerialPort != null && SerialConfig.SerialPort.IsOpen)
                 {
