@@ -24,10 +24,18 @@ namespace GarbeLix.DotnetLib.Example
                 if (words[0] == "PortChange" && words.Length > 1)
                 {
                     string[] args = words[1].Split(' ');
+                    int timeout;
+
+                    if (args.Length < 2 || !int.TryParse(args[1], out timeout))
+                    {
+                        Console.WriteLine("PortChange needs PORT MS, MS a whole number");
+                        continue;
+                    }
+
                     input.Port = new ExpandoObject();
                     input.Port.Data = args[0];
                     input.Timeout = new ExpandoObject();
-                    input.Timeout.Data = int.Parse(args[1]);
+                    input.Timeout.Data = timeout;
                 }
                 else if (words[0] == "PortControl" && words.Length > 1)
                 {

@@ -43,6 +43,18 @@ namespace GarbeLix.DotnetLib.Tests
         }
 
         [Fact]
+        public async Task TwoPortControlsAtOnceGetAnAnswerEach()
+        {
+            Task<dynamic> first = Requests.Send("PortControl", "a 1x");
+            Task<dynamic> second = Requests.Send("PortControl", "b 2x");
+
+            ResponseForm a = await first;
+            ResponseForm b = await second;
+            Assert.Equal("a 1 OKx", a.Data);
+            Assert.Equal("b 2 OKx", b.Data);
+        }
+
+        [Fact]
         public async Task PortControlWithNoAnswerTimesOut()
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -77,6 +89,28 @@ namespace GarbeLix.DotnetLib.Tests
             Assert.False(old.IsOpen);
             Assert.NotSame(old, SerialConfig.SerialPort);
             Assert.True(SerialConfig.SerialPort.IsOpen);
+        }
+
+        [Fact]
+        public async Task PortChangeThatFailsClosesTheOpenPort()
+        {
+            SerialPort old = SerialConfig.SerialPort;
+
+            ResponseObject res = await Requests.PortChange(Port, "2000");
+
+            Assert.Equal(ResponseCode.FAIL, res.ResCode);
+            Assert.False(old.IsOpen);
+            Assert.Null(SerialConfig.SerialPort);
+        }
+
+        [Fact]
+        public async Task InitializeClosesTheOpenPortBeforeOpeningTheFirstListed()
+        {
+            SerialPort old = SerialConfig.SerialPort;
+
+            await Requests.Send("Initialize");
+
+            Assert.Equal(SerialPort.GetPortNames().Length > 0, !old.IsOpen);
         }
 
         [Fact]

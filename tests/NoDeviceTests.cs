@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Threading.Tasks;
 using GarbeLix.DotnetLib.Common;
@@ -59,6 +60,18 @@ namespace GarbeLix.DotnetLib.Tests
 
             Assert.Equal(ResponseCode.NOT_AVAILABLE, res.resCode);
             Assert.Null(res.Data);
+        }
+
+        [Fact]
+        public async Task TheExampleRejectsAPortChangeLineWithoutATimeoutAndGoesOn()
+        {
+            StringWriter output = new StringWriter();
+            Console.SetIn(new StringReader("PortChange /dev/no-such-port\nPortChange /dev/no-such-port soon\nReboot\n"));
+            Console.SetOut(output);
+
+            await Example.Program.Main();
+
+            Assert.EndsWith("Function: UnsupportedFeatures, ResCode: NOT_AVAILABLE" + Environment.NewLine, output.ToString());
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace GarbeLix.DotnetLib.Tests
             return await new SerialInterface().AsyncRequest(input);
         }
 
-        public static async Task<dynamic> PortChange(string port, int timeout)
+        public static async Task<dynamic> PortChange(string port, object timeout)
         {
             dynamic input = new ExpandoObject();
             input.Command = "PortChange";

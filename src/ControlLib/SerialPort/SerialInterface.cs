@@ -18,6 +18,8 @@ namespace GarbeLix.DotnetLib
         private string _Debug = string.Format("[MiviTec] [SerialInterface] ");
         private static string _ReceivedData = string.Empty;
         private static EventWaitHandle receiveDone = new EventWaitHandle(false, EventResetMode.AutoReset);
+        private static readonly object receiveLock = new object();
+        private static readonly object controlLock = new object();
         private const string responsePattern = @"^[a-z] \d+ (OK|NG)(.*)x$";
         private const string commandResponsePattern = @"^[a-z] \d+ (OK|NG)(.*)<(.*)>x$";
 
@@ -95,7 +97,7 @@ namespace GarbeLix.DotnetLib
             }
             catch
             {
-                SerialConfig.SerialPort = null;
+                Close();
                 Debug.WriteLine(_Debug + "Serial port init fail !!!");
                 return MakeResponse("Open", ResponseCode.FAIL);
             }
@@ -150,14 +152,18 @@ namespace GarbeLix.DotnetLib
 
         private dynamic Control(dynamic input)
         {
+            Monitor.Enter(controlLock);
             try
             {                
                 ResponseForm res = new ResponseForm();                                
                 RequestForm req = MakeRequestData(input);
                 res.Command = req.Command;
 
-                _ReceivedData = string.Empty;
-                receiveDone.Reset();
+                lock (receiveLock)
+                {
+                    _ReceivedData = string.Empty;
+                    receiveDone.Reset();
+                }
 
                 if (SerialConfig.SerialPort != null && SerialConfig.SerialPort.IsOpen)
                 {
@@ -190,6 +196,10 @@ namespace GarbeLix.DotnetLib
                 Debug.WriteLine(_Debug + "Error : " + e.Message);
                 return null;
             }
+            finally
+            {
+                Monitor.Exit(controlLock);
+            }
         }
 
         private void WriteData(string data)
@@ -216,6 +226,7 @@ namespace GarbeLix.DotnetLib
 
                 if (port.Count() > 0)
                 {
+                    Close();
                     SerialConfig.SerialPort = new SerialPort();
                     SerialConfig.SerialPort.DataReceived += new SerialDataReceivedEventHandler(ReceivedDataFromPort); // Port으로부터 데이터 수신시 이벤트 생성
                     SerialConfig.SerialPort.PortName = port[0];
@@ -291,21 +302,24 @@ namespace GarbeLix.DotnetLib
 
                 if (data != string.Empty)
                 {
-                    _ReceivedData += data;
+                    lock (receiveLock)
+                    {
+                        _ReceivedData += data;
 
-                    if (_ReceivedData.Contains('<') && Regex.IsMatch(_ReceivedData, commandResponsePattern))
-                    {
-                        Debug.WriteLine(_Debug + "Integrated command finish : " + _ReceivedData);
-                        receiveDone.Set();
-                    }
-                    else if (!_ReceivedData.Contains('<') && Regex.IsMatch(_ReceivedData, responsePattern))
-                    {
-                        Debug.WriteLine(_Debug + "Normal command finish : " + _ReceivedData);
-                        receiveDone.Set();
-                    }
-                    else
-                    {
-                        Debug.WriteLine(_Debug + "continue : " + _ReceivedData);
+                        if (_ReceivedData.Contains('<') && Regex.IsMatch(_ReceivedData, commandResponsePattern))
+                        {
+                            Debug.WriteLine(_Debug + "Integrated command finish : " + _ReceivedData);
+                            receiveDone.Set();
+                        }
+                        else if (!_ReceivedData.Contains('<') && Regex.IsMatch(_ReceivedData, responsePattern))
+                        {
+                            Debug.WriteLine(_Debug + "Normal command finish : " + _ReceivedData);
+                            receiveDone.Set();
+                        }
+                        else
+                        {
+                            Debug.WriteLine(_Debug + "continue : " + _ReceivedData);
+                        }
                     }
                 }
             }
