@@ -85,10 +85,10 @@ namespace GarbeLix.DotnetLib
                 SerialConfig.SerialPort = new SerialPort();
                 SerialConfig.SerialPort.DataReceived += new SerialDataReceivedEventHandler(ReceivedDataFromPort); // Port으로부터 데이터 수신시 이벤트 생성
                 SerialConfig.SerialPort.PortName = UserSetting.PORT;
-                SerialConfig.SerialPort.BaudRate = Convert.ToInt32("9600");
-                SerialConfig.SerialPort.DataBits = Convert.ToInt32("8");
-                SerialConfig.SerialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), "1");
-                SerialConfig.SerialPort.Parity = (Parity)Enum.Parse(typeof(Parity), "None");
+                SerialConfig.SerialPort.BaudRate = Convert.ToInt32(DefaultSetting.BAUDRATE);
+                SerialConfig.SerialPort.DataBits = Convert.ToInt32(DefaultSetting.DATABITS);
+                SerialConfig.SerialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), DefaultSetting.STOPBITS);
+                SerialConfig.SerialPort.Parity = (Parity)Enum.Parse(typeof(Parity), DefaultSetting.PARITY);
                 SerialConfig.SerialPort.ReadTimeout = UserSetting.TIMEOUT;
                 SerialConfig.SerialPort.WriteTimeout = UserSetting.TIMEOUT;
                 SerialConfig.SerialPort.Open();
@@ -230,12 +230,12 @@ namespace GarbeLix.DotnetLib
                     SerialConfig.SerialPort = new SerialPort();
                     SerialConfig.SerialPort.DataReceived += new SerialDataReceivedEventHandler(ReceivedDataFromPort); // Port으로부터 데이터 수신시 이벤트 생성
                     SerialConfig.SerialPort.PortName = port[0];
-                    SerialConfig.SerialPort.BaudRate = Convert.ToInt32("9600");
-                    SerialConfig.SerialPort.DataBits = Convert.ToInt32("8");
-                    SerialConfig.SerialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), "1");
-                    SerialConfig.SerialPort.Parity = (Parity)Enum.Parse(typeof(Parity), "None");
-                    SerialConfig.SerialPort.ReadTimeout = 2000;
-                    SerialConfig.SerialPort.WriteTimeout = 2000;
+                    SerialConfig.SerialPort.BaudRate = Convert.ToInt32(DefaultSetting.BAUDRATE);
+                    SerialConfig.SerialPort.DataBits = Convert.ToInt32(DefaultSetting.DATABITS);
+                    SerialConfig.SerialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), DefaultSetting.STOPBITS);
+                    SerialConfig.SerialPort.Parity = (Parity)Enum.Parse(typeof(Parity), DefaultSetting.PARITY);
+                    SerialConfig.SerialPort.ReadTimeout = DefaultSetting.TIMEOUT;
+                    SerialConfig.SerialPort.WriteTimeout = DefaultSetting.TIMEOUT;
                     SerialConfig.SerialPort.Open();
                 }
 
