@@ -15,7 +15,7 @@ namespace GarbeLix.DotnetLib
 {
     public class SerialInterface
     {
-        private string _Debug = string.Format("[MiviTec] [SerialInterface] ");
+        private string _Debug = "[MiviTec] [SerialInterface] ";
         private static string _ReceivedData = string.Empty;
         private static EventWaitHandle receiveDone = new EventWaitHandle(false, EventResetMode.AutoReset);
         private static readonly object receiveLock = new object();
@@ -27,9 +27,7 @@ namespace GarbeLix.DotnetLib
         {
             try
             {
-                Task<dynamic> task = Task.Run<dynamic>(() => Func(input));
-                dynamic res = await task;
-                return res;
+                return await Task.Run<dynamic>(() => Func(input));
             }
             catch (Exception e)
             {
@@ -135,8 +133,7 @@ namespace GarbeLix.DotnetLib
                 ResponseForm res = new ResponseForm();
                 RequestForm req = MakeRequestData(input);
                 res.Command = req.Command;
-                string[] port;
-                port = SerialPort.GetPortNames();
+                string[] port = SerialPort.GetPortNames();
                 Array.Sort(port);                
 
                 res.Data = port;                
@@ -220,8 +217,7 @@ namespace GarbeLix.DotnetLib
         {
             try
             {
-                string[] port;
-                port = SerialPort.GetPortNames();
+                string[] port = SerialPort.GetPortNames();
                 Array.Sort(port);
 
                 if (port.Count() > 0)
