@@ -27,7 +27,7 @@ namespace GarbeLix.DotnetLib
         {
             try
             {
-                return await Task.Run<dynamic>(() => Func(input));
+                return await Task.Run<dynamic>(() => Request(input));
             }
             catch (Exception e)
             {
@@ -36,7 +36,7 @@ namespace GarbeLix.DotnetLib
             }
         }
 
-        private dynamic Func(dynamic input)
+        private dynamic Request(dynamic input)
         {
             try
             {
